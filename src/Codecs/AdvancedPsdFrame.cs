@@ -10,7 +10,7 @@ namespace Dalrivex.GraphicsMill.Codecs
     {
         /// <summary>
         /// True when the reader could not classify the layer; Type then reports Unknown instead of
-        /// Bitmap.
+        /// Raster.
         /// </summary>
         private protected bool m_bIsFrameUnknown;
         /// <summary>
@@ -102,7 +102,7 @@ namespace Dalrivex.GraphicsMill.Codecs
             // Derived frame classes override this; a text frame always reports Text.
             get 
             {
-                return (m_bIsFrameUnknown) ? PsdFrameType.Unknown : PsdFrameType.Bitmap;
+                return (m_bIsFrameUnknown) ? PsdFrameType.Unknown : PsdFrameType.Raster;
             }
         }
 
