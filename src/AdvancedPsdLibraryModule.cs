@@ -18,9 +18,17 @@ namespace Dalrivex.GraphicsMill
         /// </summary>
         public static void ShutDown()
         {
-            if (s_pInstance != null)
-                ((IDisposable)s_pInstance).Dispose();
-            s_pInstance = null;
+            LockGetInstance();
+            try
+            {
+                if (s_pInstance != null)
+                    ((IDisposable)s_pInstance).Dispose();
+                s_pInstance = null;
+            }
+            finally
+            {
+                UnlockGetInstance();
+            }
         }
 
         /// <summary>

@@ -164,6 +164,7 @@ namespace Dalrivex.GraphicsMill.Tests
         {
             Bitmap bitmap = new Bitmap(4, 3, PixelFormat.Format24bppRgb);
             AdvancedPsdFrame frame = new AdvancedPsdFrame(bitmap);
+            Assert.True(frame.Visible);
             frame.Visible = false;
             Assert.False(frame.Visible);
             Assert.Equal(PsdFrameType.Raster, new AdvancedPsdFrame().Type);
@@ -172,8 +173,14 @@ namespace Dalrivex.GraphicsMill.Tests
             Assert.Equal("", text.Text);
             AssertColor(text.Color, 255, 0, 0, 0);
             Assert.NotNull(text.Font.Name);
+            Assert.True(text.Visible);
+            Assert.Equal(RectangleF.Empty, text.TextBox);
+            Assert.Equal(PsdTextJustification.Left, text.Justification);
+            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new[] { text.FirstLineIndent, text.LeftIndent, text.RightIndent,
+                text.SpaceBeforeParagraph, text.SpaceAfterParagraph });
 
             AdvancedPsdTextFrame built = new AdvancedPsdTextFrame();
+            Assert.Equal(PsdTextJustification.Left, built.Justification);
             built.Text = "Title";
             built.TextBox = new RectangleF(1, 2, 3, 4);
             built.Font = new Font("Verdana", 9f);

@@ -57,6 +57,7 @@ namespace Dalrivex.GraphicsMill.Codecs
             try
             {
                 m_bIsFrameUnknown = false;
+                _Visible = true;
                 AdvancedPsdLibraryModule.GetInstance();
                 m_pProxy = new FrameProxy(this);
 
@@ -79,6 +80,7 @@ namespace Dalrivex.GraphicsMill.Codecs
             try
             {
                 m_bIsFrameUnknown = false;
+                _Visible = true;
                 AdvancedPsdLibraryModule.GetInstance();
                 m_pProxy = new FrameProxy(this);
 

@@ -70,6 +70,10 @@ namespace Dalrivex.GraphicsMill.Codecs
                 _Font = new Font();
                 // Text starts empty rather than null for frames not read from a file.
                 _Text = "";
+                _TextBox = new System.Drawing.RectangleF();
+                _Justification = PsdTextJustification.Left;
+                _FirstLineIndent = _LeftIndent = _RightIndent = 0;
+                _SpaceBeforeParagraph = _SpaceAfterParagraph = 0;
 
                 succeeded = true;
             }
@@ -86,14 +90,17 @@ namespace Dalrivex.GraphicsMill.Codecs
         /// </summary>
         public AdvancedPsdTextFrame()
         {
-            // Same defaults as the bitmap constructor; only color, font and text are preset, the
-            // rest stay unloaded.
+            // Same defaults as the bitmap constructor.
             bool succeeded = false;
             try
             {
                 _Color = RgbColor.Black;
                 _Font = new Font();
                 _Text = "";
+                _TextBox = new System.Drawing.RectangleF();
+                _Justification = PsdTextJustification.Left;
+                _FirstLineIndent = _LeftIndent = _RightIndent = 0;
+                _SpaceBeforeParagraph = _SpaceAfterParagraph = 0;
 
                 succeeded = true;
             }
