@@ -6,7 +6,7 @@ using Dalrivex.GraphicsMill.Transforms;
 namespace Dalrivex.GraphicsMill.Codecs
 {
     /// <summary>
-    /// Represents a PsdTextFrame object.
+    /// Represents an Advanced PSD text frame.
     /// </summary>
     public sealed class AdvancedPsdTextFrame : AdvancedPsdFrame
     {
@@ -42,9 +42,9 @@ namespace Dalrivex.GraphicsMill.Codecs
         private int m_intSpaceAfterParagraph;
 
         /// <summary>
-        /// Loaded flag for the text box; its spelling must match the _TextBox accessor.
+        /// Loaded flag and value of the text box.
         /// </summary>
-        private bool m_bTextBooxLoaded;
+        private bool m_bTextBoxLoaded;
         private System.Drawing.RectangleF m_objTextBox;
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Dalrivex.GraphicsMill.Codecs
         }
 
         /// <summary>
-        /// Initializes a new instance of the PsdTextFrame class.
+        /// Initializes a new instance of the AdvancedPsdTextFrame class.
         /// </summary>
         public AdvancedPsdTextFrame(Bitmap bitmap)
             : base(bitmap)
@@ -86,7 +86,7 @@ namespace Dalrivex.GraphicsMill.Codecs
         }
 
         /// <summary>
-        /// Initializes a new instance of the PsdTextFrame class.
+        /// Initializes a new instance of the AdvancedPsdTextFrame class.
         /// </summary>
         public AdvancedPsdTextFrame()
         {
@@ -544,7 +544,7 @@ namespace Dalrivex.GraphicsMill.Codecs
             get
             {
                 // Box coordinates are loaded on first read, like the other text properties.
-                if (!m_bTextBooxLoaded)
+                if (!m_bTextBoxLoaded)
                     ((AdvancedPsdReader)m_pProxy._FormatReader)._FrameLoadTextBox(this);
 
                 return m_objTextBox;
@@ -552,7 +552,7 @@ namespace Dalrivex.GraphicsMill.Codecs
 
             set
             {
-                m_bTextBooxLoaded = true;
+                m_bTextBoxLoaded = true;
                 m_objTextBox = value;
             }
         }
@@ -684,7 +684,7 @@ namespace Dalrivex.GraphicsMill.Codecs
         }
 
         /// <summary>
-        /// Gets or sets the space afrer a paragraph.
+        /// Gets or sets the space after a paragraph.
         /// </summary>
         internal int _SpaceAfterParagraph
         {
