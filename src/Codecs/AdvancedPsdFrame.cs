@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace Dalrivex.GraphicsMill.Codecs
 {
@@ -14,17 +13,16 @@ namespace Dalrivex.GraphicsMill.Codecs
         /// </summary>
         private protected bool m_bIsFrameUnknown;
         /// <summary>
-        /// Hides the base visibility fields so this class keeps its own lazily loaded value.
+        /// The frame's lazily loaded visibility, and its link to the reader it came from.
         /// </summary>
-        new private protected bool m_bVisible;
-        new private protected bool m_bVisibleLoaded;
-        new private protected FrameProxy m_pProxy;
+        private protected bool m_bVisible;
+        private protected bool m_bVisibleLoaded;
+        private protected FrameProxy m_pProxy;
 
         /// <summary>
         /// Initializes an instance of AdvancedPsdFrame class.
         /// </summary>
-        internal AdvancedPsdFrame(FormatReader reader, int index,
-            [MarshalAs(UnmanagedType.U1)] bool isFrameUnknown)
+        internal AdvancedPsdFrame(FormatReader reader, int index, bool isFrameUnknown)
             : base(reader, index)
         {
             // If any step below throws, the finally block disposes the partly built frame before
@@ -116,9 +114,8 @@ namespace Dalrivex.GraphicsMill.Codecs
         /// This property is true if the frame is displayed; false otherwise.
         /// </para>
         /// </remarks>
-        public new bool Visible
+        public bool Visible
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 // Public accessors take the frame lock and delegate to the unlocked _Visible,
@@ -139,7 +136,6 @@ namespace Dalrivex.GraphicsMill.Codecs
                 return returnValue;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 Lock();
@@ -165,7 +161,6 @@ namespace Dalrivex.GraphicsMill.Codecs
         /// </remarks>
         internal bool _Visible
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 // On first read the reader fills the value through the setter, which sets the
@@ -176,7 +171,6 @@ namespace Dalrivex.GraphicsMill.Codecs
                 return m_bVisible;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 // Setting the value marks it loaded, so a later get never overwrites a value set
